@@ -70,7 +70,7 @@ namespace Fenestro
             {
                 WorldControl.game.crediting = false;
                 WorldControl.game.isDrawingCreditsScreen = false;
-                WorldControl.game.loadLevel(WorldControl.game.Content.RootDirectory + "\\main.xml", true);
+                WorldControl.game.loadLevel(WorldControl.game.Content.RootDirectory + "/main.xml", true);
                 WorldControl.game.startFadeIn(Color.Black, 0.001f, true);
             }
         }

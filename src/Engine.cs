@@ -11,9 +11,7 @@ using FarseerPhysics;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
-using FarseerPhysics.Collision;
 using FarseerPhysics.Common;
-using FarseerPhysics.Tools;
 using Fenestra;
 using System.Windows.Forms;
 using Fenestro.ParallaxBackgrounds;
@@ -468,7 +466,7 @@ namespace Fenestro
 
             currentLevel.deserializeAllEntities(world);
 
-            if (currentLevel.filename == "Content\\main.xml")
+            if (currentLevel.filename == "Content/main.xml")
             {
                 float x = player.pos.X;
                 float y = player.pos.Y;

@@ -15,8 +15,6 @@ using System.Xml.Serialization;
 using FarseerPhysics.Dynamics;
 using Fenestro.Entities;
 using FarseerPhysics.Factories;
-using FarseerPhysics.SamplesFramework;
-using FarseerPhysics.DebugViews;
 
 namespace Fenestro
 {

@@ -101,7 +101,7 @@ namespace Fenestro
                         case 2: // Return to Main
                             WorldControl.game.startFadeOut(Color.Black, delegate()
                             {
-                                WorldControl.game.loadLevel(WorldControl.game.Content.RootDirectory + "\\main.xml", true);
+                                WorldControl.game.loadLevel(WorldControl.game.Content.RootDirectory + "/main.xml", true);
                                 WorldControl.game.startFadeIn(Color.Black, 0.001f, true);
                             }, 0.001f, true);
                             break;
@@ -109,7 +109,7 @@ namespace Fenestro
                             Level.clearGlobals();
                             WorldControl.game.startFadeOut(Color.Black, delegate()
                             {
-                                WorldControl.game.loadLevel(WorldControl.game.Content.RootDirectory + "\\main.xml", false);
+                                WorldControl.game.loadLevel(WorldControl.game.Content.RootDirectory + "/main.xml", false);
                                 // Reset title screen settings for next fade in
                                 WorldControl.game.titleScreen.Reset();
                                 WorldControl.game.displayTitleScreen = true;

@@ -376,7 +376,7 @@ namespace Fenestro
                                     {
                                         game.isDrawingCreditsScreen = false;
                                         game.displayTitleScreen = false;
-                                        game.loadLevel("" + game.Content.RootDirectory + "\\" + doorLevel, true);
+                                        game.loadLevel("" + game.Content.RootDirectory + "/" + doorLevel, true);
                                     }
                                 myDoor = null;
                                 inDoor = false;

@@ -12,7 +12,7 @@ namespace Fenestro
             {
                 using (game = new Engine(false))
                 {
-                    game.levelString = game.Content.RootDirectory + "\\main.xml";
+                    game.levelString = game.Content.RootDirectory + "/main.xml";
                     game.Run();
                 }
             }
@@ -22,7 +22,7 @@ namespace Fenestro
                 {
                     using (game = new Engine(false))
                     {
-                        game.levelString = game.Content.RootDirectory + "\\main.xml";
+                        game.levelString = game.Content.RootDirectory + "/main.xml";
                         game.Run();
                     }
                 }

@@ -94,8 +94,8 @@ namespace Fenestro {
         public static void setWorldTracks(string track0, string track1, Boolean loopMusic) {
             int sampleRate0 = -1, channels0 = -1;
 
-            readBufferMP3(WorldControl.game.Content.RootDirectory + "\\" + track0, ref track0Stream, ref sampleRate0, ref channels0);
-            readBufferMP3(WorldControl.game.Content.RootDirectory + "\\" + track1, ref track1Stream, ref sampleRate0, ref channels0);
+            readBufferMP3(WorldControl.game.Content.RootDirectory + "/" + track0, ref track0Stream, ref sampleRate0, ref channels0);
+            readBufferMP3(WorldControl.game.Content.RootDirectory + "/" + track1, ref track1Stream, ref sampleRate0, ref channels0);
 
             worldTrackPosition = 0;
 
@@ -377,7 +377,7 @@ namespace Fenestro {
 
             path = path.Replace("wav", "mp3");
 
-            Mp3FileReader mp3 = new Mp3FileReader(path);
+            Mp3FileReader mp3 = new Mp3FileReader(path, format => new NLayerMp3.Mp3FrameDecompressor(format));
             WaveStream pcm = WaveFormatConversionStream.CreatePcmStream(mp3);
             aligned = new BlockAlignReductionStream(pcm);
 

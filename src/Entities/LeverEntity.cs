@@ -2,14 +2,11 @@ using System;
 
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
-using FarseerPhysics.Collision;
 using FarseerPhysics;
 using FarseerPhysics.Common;
-using FarseerPhysics.Tools;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using FarseerPhysics.Dynamics.Contacts;
-using FarseerPhysics.Common.Decomposition;
 using Microsoft.Xna.Framework.Input;
 using Color = Microsoft.Xna.Framework.Color;
 

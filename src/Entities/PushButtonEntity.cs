@@ -17,12 +17,10 @@ using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Common;
 using FarseerPhysics.Factories;
-using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Dynamics.Joints;
 using System.ComponentModel.Design.Serialization;
 using System.ComponentModel;
 using FarseerPhysics;
-using Fenestro.Entities.entityInterfaces;
 
 namespace Fenestro.Entities
 {

@@ -15,7 +15,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -205,11 +204,11 @@ namespace Fenestro.Levels
                 {
                     // Levels saved without music paths get the default tracks here, and the
                     // default is written back into the level object.
-                    presentMusic = "Music\\1presentNew.mp3";
+                    presentMusic = "Music/1presentNew.mp3";
                 }
                 if (pastMusic == null || pastMusic == "")
                 {
-                    pastMusic = "Music\\1pastNew.mp3";
+                    pastMusic = "Music/1pastNew.mp3";
                 }
                 if (presentMusic != null && pastMusic != null && presentMusic != "" && pastMusic != "")
                 {
@@ -551,11 +550,11 @@ namespace Fenestro.Levels
             {
                 // Uses the same empty-path defaults as loadContent, but loads no content and
                 // leaves the music volume as it is.
-                presentMusic = "Music\\1presentNew.mp3";
+                presentMusic = "Music/1presentNew.mp3";
             }
             if (pastMusic == null || pastMusic == "")
             {
-                pastMusic = "Music\\1pastNew.mp3";
+                pastMusic = "Music/1pastNew.mp3";
             }
             if (presentMusic != null && pastMusic != null && presentMusic != "" && pastMusic != "")
             {
