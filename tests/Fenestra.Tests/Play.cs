@@ -2,6 +2,7 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Fenestro;
+using Fenestro.Entities;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
 
 namespace Fenestra.Tests
@@ -16,6 +17,7 @@ namespace Fenestra.Tests
         {
             Directory.SetCurrentDirectory(Path.GetDirectoryName(typeof(Play).Assembly.Location));
             File.Delete("gamestate.xml");
+            Fenestro.Levels.Level.globals.Clear();
             Engine game = new Engine(isLevelEditor);
             game.levelString = game.Content.RootDirectory + "/" + level;
             game.RunOneFrame();
@@ -27,7 +29,7 @@ namespace Fenestra.Tests
         {
             Engine game = Start(level);
             game.titleScreen.titleTime = 1.01f;
-            game.Frames(70);
+            game.Frames(100);
             return game;
         }
 
@@ -49,6 +51,17 @@ namespace Fenestra.Tests
         {
             game.Hold(key, 1);
             game.Frames(1);
+        }
+
+        /// <summary>Reads a private field of the game's own code, where nothing public shows it.</summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        public static Entity Entity(this Engine game, string name)
+        {
+            return game.CurrentLevel.getEntity(name);
         }
 
         private static void Key(Engine game, Keys key, string handler)
