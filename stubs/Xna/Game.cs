@@ -70,6 +70,13 @@ namespace Microsoft.Xna.Framework
             Stopwatch clock = Stopwatch.StartNew();
             RunOneFrame();
             Window.form.Show();
+            // Mono raises VisibleChanged before it maps the window, so a handler that hides the
+            // form there leaves it on screen; showing and hiding it again takes it off.
+            if (!Window.form.Visible)
+            {
+                Window.form.Visible = true;
+                Window.form.Visible = false;
+            }
             while (!exiting)
             {
                 Application.DoEvents();

@@ -40,9 +40,10 @@ namespace Fenestra.Tests
         /// <summary>Holds a key for the given number of frames, then lets it go.</summary>
         public static void Hold(this Engine game, Keys key, int frames)
         {
-            Key(game, key, "OnKeyDown");
+            Control window = Control.FromHandle(game.Window.Handle);
+            Key(window, key, "OnKeyDown");
             game.Frames(frames);
-            Key(game, key, "OnKeyUp");
+            Key(window, key, "OnKeyUp");
         }
 
         public static void Tap(this Engine game, Keys key)
@@ -51,9 +52,9 @@ namespace Fenestra.Tests
             game.Frames(1);
         }
 
-        private static void Key(Engine game, Keys key, string handler)
+        /// <summary>Raises a key event (handler "OnKeyDown" or "OnKeyUp") on a window.</summary>
+        public static void Key(Control window, Keys key, string handler)
         {
-            Control window = Control.FromHandle(game.Window.Handle);
             typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(window, new object[] { new KeyEventArgs((System.Windows.Forms.Keys)key) });
         }
