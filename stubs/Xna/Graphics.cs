@@ -264,7 +264,9 @@ namespace Microsoft.Xna.Framework.Graphics
         public void Draw(Texture2D texture, Vector2 position, Rectangle? source, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth)
         {
             Rectangle src = source ?? new Rectangle(0, 0, texture.Width, texture.Height);
-            Gdi.Graphics g = Prepare(Matrix.CreateTranslation(-origin.X, -origin.Y, 0) * Matrix.CreateScale(scale.X, scale.Y, 1) *
+            bool flipX = (effects & SpriteEffects.FlipHorizontally) != 0, flipY = (effects & SpriteEffects.FlipVertically) != 0;
+            Matrix flip = Matrix.CreateScale(flipX ? -1 : 1, flipY ? -1 : 1, 1) * Matrix.CreateTranslation(flipX ? src.Width : 0, flipY ? src.Height : 0, 0);
+            Gdi.Graphics g = Prepare(flip * Matrix.CreateTranslation(-origin.X, -origin.Y, 0) * Matrix.CreateScale(scale.X, scale.Y, 1) *
                 Matrix.CreateRotationZ(rotation) * Matrix.CreateTranslation(position.X, position.Y, 0));
             if (g == null)
                 return;
@@ -274,14 +276,11 @@ namespace Microsoft.Xna.Framework.Graphics
                     g.FillRectangle(brush, 0, 0, src.Width, src.Height);
                 return;
             }
-            bool flipX = (effects & SpriteEffects.FlipHorizontally) != 0, flipY = (effects & SpriteEffects.FlipVertically) != 0;
-            float left = flipX ? src.Width : 0, right = src.Width - left, top = flipY ? src.Height : 0, bottom = src.Height - top;
-            Gdi.PointF[] corners = { new Gdi.PointF(left, top), new Gdi.PointF(right, top), new Gdi.PointF(left, bottom) };
             using (ImageAttributes tint = new ImageAttributes())
             {
                 Gdi.Color c = ToGdi(color, Gdi.Color.White);
                 tint.SetColorMatrix(new ColorMatrix { Matrix00 = c.R / 255f, Matrix11 = c.G / 255f, Matrix22 = c.B / 255f, Matrix33 = c.A / 255f });
-                g.DrawImage(texture.bitmap, corners, new Gdi.RectangleF(src.X, src.Y, src.Width, src.Height), Gdi.GraphicsUnit.Pixel,
+                g.DrawImage(texture.bitmap, new Gdi.Rectangle(0, 0, src.Width, src.Height), src.X, src.Y, src.Width, src.Height, Gdi.GraphicsUnit.Pixel,
                     color == Color.White ? null : tint);
             }
         }

@@ -60,6 +60,14 @@ namespace Fenestra.Tests
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
+        /// <summary>Plays until the condition holds, at most the given number of frames.</summary>
+        public static bool Until(this Engine game, int frames, System.Func<bool> condition)
+        {
+            for (int i = 0; i < frames && !condition(); i++)
+                game.RunOneFrame();
+            return condition();
+        }
+
         public static Entity Entity(this Engine game, string name)
         {
             return game.CurrentLevel.getEntity(name);
