@@ -550,7 +550,7 @@ namespace Fenestro
             fadeAlpha = 0;
             this.fadeRate = fadeRate;
             if (fadeOutDone != null)
-                FadeOutDone += fadeOutDone;
+                FadeOutDone = fadeOutDone;
             else
                 FadeOutDone = null;
             this.drawLoading = drawLoading;

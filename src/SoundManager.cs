@@ -99,6 +99,8 @@ namespace Fenestro {
 
             worldTrackPosition = 0;
 
+            if (worldTrack != null)
+                worldTrack.Stop();
             worldTrack = new DynamicSoundEffectInstance(sampleRate0, (AudioChannels)channels0);
             count = worldTrack.GetSampleSizeInBytes(TimeSpan.FromMilliseconds(100));
             sampleBuffer = new byte[count];
