@@ -51,7 +51,7 @@ namespace Fenestra.Tests
             game.Frames(1);
         }
 
-        private static void Key(Engine game, Keys key, string handler)
+        public static void Key(Microsoft.Xna.Framework.Game game, Keys key, string handler)
         {
             Control window = Control.FromHandle(game.Window.Handle);
             typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
