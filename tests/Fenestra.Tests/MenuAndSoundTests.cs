@@ -23,7 +23,7 @@ namespace Fenestra.Tests
             return (DynamicSoundEffectInstance)Sound("worldTrack");
         }
 
-        private static bool Exiting(Microsoft.Xna.Framework.Game game)
+        internal static bool Exiting(Microsoft.Xna.Framework.Game game)
         {
             return (bool)typeof(Microsoft.Xna.Framework.Game).GetField("exiting", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
         }

@@ -166,9 +166,17 @@ namespace Fenestra.Tests
                 game.Frames(70);
                 Assert.True(game.isDrawingCreditsScreen);
                 game.Frames(60);
+                Assert.True(Play.Field<float>(Play.Field<object>(game, "creditsScreen"), "scrollPos") < -30);
                 game.Tap(Keys.Enter);
                 Assert.False(game.isDrawingCreditsScreen);
                 Assert.Equal("Content/main.xml", game.CurrentLevel.filename);
+
+                game.triggerCredits();
+                game.Frames(70);
+                File.Delete("gamestate.xml");
+                game.Tap(Keys.Escape); // saves the state and ends the game
+                Assert.True(File.Exists("gamestate.xml"));
+                Assert.True(MenuAndSoundTests.Exiting(game));
             }
         }
     }
