@@ -9,7 +9,7 @@ using System.Collections.Generic;
 
 namespace Microsoft.Xna.Framework.Audio
 {
-    public enum SoundState { Playing, Paused, Stopped }
+    public enum SoundState { Playing, Stopped }
     public enum AudioChannels { Mono = 1, Stereo = 2 }
 
     public class SoundEffect
@@ -65,8 +65,6 @@ namespace Microsoft.Xna.Framework.Audio
         }
 
         public event EventHandler<EventArgs> BufferNeeded;
-
-        public int PendingBufferCount { get { return pending.Count; } }
 
         public int GetSampleSizeInBytes(TimeSpan duration)
         {

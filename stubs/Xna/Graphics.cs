@@ -17,11 +17,11 @@ using Gdi = System.Drawing;
 namespace Microsoft.Xna.Framework.Graphics
 {
     public enum SpriteSortMode { Deferred, Immediate }
-    public enum SpriteEffects { None = 0, FlipHorizontally = 1, FlipVertically = 2 }
+    public enum SpriteEffects { None = 0, FlipHorizontally = 1 }
     public enum SurfaceFormat { Color }
     public enum DepthFormat { None, Depth24 }
     [Flags]
-    public enum ClearOptions { Target = 1, DepthBuffer = 2, Stencil = 4 }
+    public enum ClearOptions { Target = 1, DepthBuffer = 2 }
 
     public class SamplerState
     {
@@ -32,7 +32,6 @@ namespace Microsoft.Xna.Framework.Graphics
     public class BlendState
     {
         public static readonly BlendState Opaque = new BlendState();
-        public static readonly BlendState AlphaBlend = new BlendState();
     }
 
     public class DepthStencilState { }
@@ -264,8 +263,8 @@ namespace Microsoft.Xna.Framework.Graphics
         public void Draw(Texture2D texture, Vector2 position, Rectangle? source, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth)
         {
             Rectangle src = source ?? new Rectangle(0, 0, texture.Width, texture.Height);
-            bool flipX = (effects & SpriteEffects.FlipHorizontally) != 0, flipY = (effects & SpriteEffects.FlipVertically) != 0;
-            Matrix flip = Matrix.CreateScale(flipX ? -1 : 1, flipY ? -1 : 1, 1) * Matrix.CreateTranslation(flipX ? src.Width : 0, flipY ? src.Height : 0, 0);
+            bool flipX = effects == SpriteEffects.FlipHorizontally;
+            Matrix flip = Matrix.CreateScale(flipX ? -1 : 1, 1, 1) * Matrix.CreateTranslation(flipX ? src.Width : 0, 0, 0);
             Gdi.Graphics g = Prepare(flip * Matrix.CreateTranslation(-origin.X, -origin.Y, 0) * Matrix.CreateScale(scale.X, scale.Y, 1) *
                 Matrix.CreateRotationZ(rotation) * Matrix.CreateTranslation(position.X, position.Y, 0));
             if (g == null)

@@ -12,7 +12,7 @@ namespace Microsoft.Xna.Framework.Input
 {
     public enum Keys
     {
-        None = 0, Enter = 13, Escape = 27, Space = 32, Left = 37, Up = 38, Right = 39, Down = 40,
+        Enter = 13, Escape = 27, Space = 32, Left = 37, Up = 38, Right = 39, Down = 40,
         A = 65, D = 68, F = 70, P = 80, S = 83, W = 87, F11 = 122, LeftAlt = 164
     }
 
