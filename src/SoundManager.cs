@@ -127,7 +127,7 @@ namespace Fenestro {
             int sampleByteCount = 0;
             if (currentInstance == 0) {
 
-                track0Stream.Position = Math.Min(worldTrackPosition, track0Stream.Length - 1);
+                track0Stream.Position = Math.Min(worldTrackPosition, track0Stream.Length - track0Stream.BlockAlign);
                 sampleByteCount = track0Stream.Read(sampleBuffer, 0, sampleBuffer.Length);
                 worldTrackPosition = (int) track0Stream.Position;
                 if (track0Stream.Position + count >= track0Stream.Length - 1) {
@@ -140,7 +140,7 @@ namespace Fenestro {
                     }
                 }
             } else if (currentInstance == 1) {
-                track1Stream.Position = Math.Min(worldTrackPosition, track1Stream.Length - 1);
+                track1Stream.Position = Math.Min(worldTrackPosition, track1Stream.Length - track1Stream.BlockAlign);
                 sampleByteCount = track1Stream.Read(sampleBuffer, 0, sampleBuffer.Length);
                 worldTrackPosition = (int) track1Stream.Position;
                 if (track1Stream.Position + count >= track1Stream.Length - 1) {

@@ -137,6 +137,22 @@ namespace Fenestra.Tests
         }
 
         [Fact]
+        public void APastTrackShorterThanThePlayedPresentKeepsPlayingAfterTheSwap()
+        {
+            using (Engine game = Play.Level("shortpast.xml")) // its past track lasts 0.1 s
+            {
+                game.Frames(30);
+                game.player.destroy();
+                game.Frames(120);
+                int fed = 0;
+                WorldTrack().BufferNeeded += delegate { fed++; };
+                game.Frames(30);
+                Assert.Equal(1, SoundManager.currentInstance);
+                Assert.True(fed > 0);
+            }
+        }
+
+        [Fact]
         public void CrashScreenEndsOnAnyKey()
         {
             Directory.SetCurrentDirectory(Path.GetDirectoryName(typeof(Play).Assembly.Location));
