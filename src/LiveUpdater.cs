@@ -62,8 +62,9 @@ namespace Fenestro
             var PathToExe = Assembly.GetExecutingAssembly().Location;
             var PathToContentFiles = PathToExe;
 
-            // Moves up one directory per pass until the current path contains a Fenestro folder.
-            while (!Directory.Exists(Path.GetFullPath(Path.Combine(PathToContentFiles, "Fenestro/"))))
+            // Moves up one directory per pass until the current path contains a Fenestro folder or
+            // is the root.
+            while (!Directory.Exists(Path.GetFullPath(Path.Combine(PathToContentFiles, "Fenestro/"))) && Path.GetPathRoot(PathToContentFiles) != PathToContentFiles)
             {
                 PathToContentFiles = Path.GetFullPath(Path.Combine(PathToContentFiles, "../"));
             }

@@ -486,7 +486,7 @@ namespace Fenestro
 
             vector.Add(new Vector2(0, -ConvertUnits.ToSimUnits(height / 2 - bodyYOffset)));
             vector.Add(new Vector2(ConvertUnits.ToSimUnits(width / 2 - bodyXOffset), 0));
-            vector.Add(new Vector2(0, ConvertUnits.ToSimUnits(width / 2 - bodyYOffset)));
+            vector.Add(new Vector2(0, ConvertUnits.ToSimUnits(height / 2 - bodyYOffset)));
             vector.Add(new Vector2(-ConvertUnits.ToSimUnits(width / 2 - bodyXOffset), 0));
 
             vList.Add(new Vertices(vector));
@@ -511,9 +511,9 @@ namespace Fenestro
 
         public void recreateBody(World w, Vector2 position)
         {
+            world = w;
             body = createBody();
             pos = position;
-            world = w;
             onGround = false;
         }
     }

@@ -55,6 +55,7 @@ namespace Fenestro.Entities
         public CarryEntity(World w, Vector2 position, float width, float height, float density, CarryItemType type)
             : base(w, position, width, height, density, "key")
         {
+            itemType = type;
             switch(type)
             {
                 case CarryItemType.Key:

@@ -165,6 +165,7 @@ namespace Fenestro.Entities
             this.width = width;
             this.height = height;
             this.world = w;
+            w.RemoveBody(body);
             body = createBody();
         }
 

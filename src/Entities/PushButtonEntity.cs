@@ -95,6 +95,9 @@ namespace Fenestro.Entities
                     ConvertUnits.ToSimUnits(buttonBodyHeight), 1.0f, buttonPosition);
             buttonBody.BodyType = BodyType.Dynamic;
             buttonBody.UserData = this;
+            buttonBody.Rotation = body.Rotation;
+            buttonBody.SleepingAllowed = false;
+            buttonBody.OnCollision += onCollideButton;
 
             createdButtonJoint();
         }
@@ -227,10 +230,9 @@ namespace Fenestro.Entities
         }
         public bool onCollideButton(Fixture f1, Fixture f2, Contact c)
         {
-            // Returning false cancels the contact, so the plunger passes through static entities.
-            // Every other body touching the plunger must carry a PhysicsEntity in UserData for
-            // this cast to succeed.
-            if (((PhysicsEntity)f2.Body.UserData).isStatic)
+            // Returning false cancels the contact, so the plunger passes through static entities
+            // and bodies that belong to no entity.
+            if (f2.Body.UserData == null || ((PhysicsEntity)f2.Body.UserData).isStatic)
             {
                 return false;
             }

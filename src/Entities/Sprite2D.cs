@@ -109,7 +109,7 @@ namespace Fenestro.Entities
 
             numAnimations = tex.Height/frameHeight;
             if(numFramesForAnimation.Count() == 1 & numFramesForAnimation[0] == 1)
-                numFramesForAnimation = new int[] { tex.Width/frameWidth };
+                numFramesForAnimation = Enumerable.Repeat(tex.Width/frameWidth, numAnimations).ToArray();
         }
 
         /// <summary>

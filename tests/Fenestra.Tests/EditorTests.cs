@@ -107,6 +107,13 @@ namespace Fenestra.Tests
                 Activate(game);
                 Assert.NotSame(loaded, sprite.getTexture());
             }
+            // A copy of the game with no Fenestro folder above it stops looking at the root.
+            string deployed = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(deployed);
+            File.Copy("Fenestra.exe", Path.Combine(deployed, "Fenestra.exe"));
+            MethodInfo find = Assembly.LoadFile(Path.Combine(deployed, "Fenestra.exe")).GetType("Fenestro.LiveUpdater").GetMethod("getRootContentPath");
+            Assert.True(System.Threading.Tasks.Task.Run(() => find.Invoke(null, null)).Wait(5000));
+            Directory.Delete(deployed, true);
         }
 
         [Fact]

@@ -41,6 +41,42 @@ namespace Fenestra.Tests
                 Particle[] particles = Play.Field<Particle[]>(game.Entity("sparks_0"), "particles");
                 Assert.InRange(particles.Count(p => p.alive), 5, 60);
                 Assert.Contains(particles, p => p.alive && p.alpha < 255);
+
+                // Alpha runs from 255 down: a particle at half of it is drawn half see-through.
+                Particle one = particles.First(p => p.alive);
+                foreach (Particle p in particles)
+                    p.alive = false;
+                one.alive = true;
+                one.position = new Vector2(8, 8);
+                one.alpha = 127.5f;
+                RenderTarget2D target = new RenderTarget2D(game.GraphicsDevice, 16, 16, false, SurfaceFormat.Color, DepthFormat.None);
+                game.GraphicsDevice.SetRenderTarget(target);
+                game.GraphicsDevice.Clear(Color.Transparent);
+                SpriteBatch batch = new SpriteBatch(game.GraphicsDevice);
+                batch.Begin();
+                game.Entity("sparks_0").draw(batch);
+                batch.End();
+                game.GraphicsDevice.SetRenderTarget(null);
+                Assert.InRange(Play.Field<System.Drawing.Bitmap>(target, "bitmap").GetPixel(8, 8).A, 120, 135);
+            }
+        }
+
+        [Fact]
+        public void AnEntityPlaysTheRowOfItsSpriteSheetThatItIsSetTo()
+        {
+            using (Engine game = Play.Level())
+            {
+                Entity welcome = game.Entity("welcome");
+                welcome.path = "waterfall"; // 256 x 256: four rows of four 64 x 64 frames
+                welcome.loadContent(game.Content, game.GraphicsDevice);
+                welcome.frameWidth = 64;
+                welcome.frameHeight = 64;
+                welcome.animation = 1;
+                welcome.frameRate = 0.01f;
+                welcome.numAnimatedFrames = -1; // the whole row
+                game.Frames(3);
+                Assert.Equal(64, welcome.sprite.getCurrentFrameRectangle().Y);
+                Assert.NotEqual(0, welcome.sprite.getCurrentFrameRectangle().X);
             }
         }
 

@@ -1,4 +1,6 @@
 using System.IO;
+using FarseerPhysics.Dynamics;
+using FarseerPhysics.Factories;
 using Fenestro;
 using Fenestro.Entities;
 using Fenestro.Levels;
@@ -30,6 +32,12 @@ namespace Fenestra.Tests
                 }
                 Assert.InRange(groundY - top, 100, 140);
                 Assert.Equal(groundY, game.player.pos.Y, 0);
+
+                // A player taller than it is wide reaches 44 px below its centre.
+                game.player = new Player(game.world, Vector2.Zero, 70, 100, 2f, "youngspritesheet", "oldmanspritesheet");
+                game.loadLevel("Content/main.xml", true);
+                game.Frames(60);
+                Assert.InRange(game.player.pos.Y, groundY - 16, groundY - 14);
             }
         }
 
@@ -107,6 +115,22 @@ namespace Fenestra.Tests
                 crate.pos = new Vector2(300, 600);
                 game.Frames(90);
                 Assert.False(game.CurrentLevel.lookupGlobal("level1Button"));
+
+                // A body that belongs to no entity falls through the plunger.
+                Body bare = BodyFactory.CreateRectangle(game.world, 0.3f, 0.3f, 1f, ConvertUnits.ToSimUnits(new Vector2(450, 560)));
+                bare.BodyType = BodyType.Dynamic;
+                game.Frames(30);
+                Assert.True(bare.Position.Y > ConvertUnits.ToSimUnits(640));
+
+                // A button made in code keeps its plunger awake: moved after resting, the plunger follows.
+                PushButtonEntity made = new PushButtonEntity(game.world, new Vector2(1250, 630), 100, 20, 1, "button");
+                made.isStatic = true;
+                made.loadContent(game.Content, game.GraphicsDevice);
+                game.CurrentLevel.addEntity(made);
+                game.Frames(90);
+                made.pos = new Vector2(1250, 430);
+                game.Frames(30);
+                Assert.InRange(ConvertUnits.ToDisplayUnits(Play.Field<Body>(made, "buttonBody").Position.Y), 405, 415);
             }
         }
 
@@ -128,6 +152,18 @@ namespace Fenestra.Tests
                 game.Tap(Keys.P);
                 game.Frames(1);
                 Assert.Equal(1, game.CurrentLevel.currentInstance);
+
+                game.Frames(60);
+                game.player.pos = new Vector2(300, 600); // away from poison_1
+                game.Frames(10);
+                CarryEntity poison = new CarryEntity(game.world, game.player.pos, 30, 30, 1, CarryEntity.CarryItemType.Poison);
+                poison.worldInstance = 1;
+                poison.loadContent(game.Content, game.GraphicsDevice);
+                game.CurrentLevel.addEntity(poison);
+                game.Frames(10);
+                game.Tap(Keys.P);
+                game.Frames(1);
+                Assert.Equal(0, game.CurrentLevel.currentInstance);
             }
         }
 
@@ -151,6 +187,11 @@ namespace Fenestra.Tests
                 game.CurrentLevel.triggerGlobal("level1Done");
                 game.loadLevel("Content/main.xml", true);
                 Assert.Equal(1100, game.player.pos.X);
+
+                World world = new World(new Vector2(0, 10));
+                game.player.recreateBody(world, new Vector2(1100, 300));
+                world.Step(0.5f);
+                Assert.True(game.player.pos.Y > 300); // it falls in the world it was given
             }
         }
 

@@ -193,7 +193,7 @@ namespace Fenestro.Entities.Particle_System
                 if (p.alive)
                 {
                     Vector2 origin = new Vector2(sprite.getTexture().Width / 2f, sprite.getTexture().Height / 2f);
-                    b.Draw(sprite.getTexture(), p.position, null, Color.White * p.alpha, p.rotation, origin, particleScale, SpriteEffects.None, layerDepth);
+                    b.Draw(sprite.getTexture(), p.position, null, Color.White * (p.alpha / 255f), p.rotation, origin, particleScale, SpriteEffects.None, layerDepth);
                 }
             }
         }
