@@ -64,9 +64,11 @@ namespace Fenestro {
 
         //unloads the rendertargets
         public void UnloadContent() {
-            // Only the two half-resolution targets are released here.
             renderTarget1.Dispose();
             renderTarget2.Dispose();
+            renderTargetFinal.Dispose();
+            sceneRenderTarget.Dispose();
+            spriteBatch.Dispose();
         }
 
         //applies the bloom postprocess over the scene BEFORE the scene is drawn

@@ -49,19 +49,16 @@ namespace Fenestro {
             float y = position.Y;
 
             //has been moved up a little above middle, but not enough to reach the top yet, so don't move
-            if(y > (WorldControl.game.GAME_HEIGHT/2f) && (y < (WorldControl.game.GAME_HEIGHT)))
+            if(y > (WorldControl.game.GAME_HEIGHT/2f) && (y <= (WorldControl.game.GAME_HEIGHT)))
             {
-            	// Example with GAME_HEIGHT 720: any y from just above 360 up to just below 720
-            	// becomes 360.
+            	// Example with GAME_HEIGHT 720: any y from just above 360 up to 720 becomes 360.
             	y = WorldControl.game.GAME_HEIGHT/2f;
             }
 
             //is off the bottom, needs to be brought back up to maximum visibility
             if (y > WorldControl.game.GAME_HEIGHT)
             {
-            	// With GAME_HEIGHT 720 and y 1440, 360 * (720 / 1440) = 180, so y becomes 1260. A
-            	// y exactly equal to GAME_HEIGHT matches neither branch and passes through
-            	// unchanged.
+            	// With GAME_HEIGHT 720 and y 1440, 360 * (720 / 1440) = 180, so y becomes 1260.
             	float amountOver = y - WorldControl.game.GAME_HEIGHT/2f * ((WorldControl.game.GAME_HEIGHT)/y);
             	y = amountOver;
 

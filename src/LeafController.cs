@@ -174,7 +174,7 @@ namespace Fenestro
             {
                 foreach (Leaflet leaflet in this.leaflets)
                 {
-                    b.Draw(sprite.getTexture(), leaflet.position, sprite.getCurrentFrameRectangle(), LEAF_COLOR, leaflet.visualAngle, origin, scale, SpriteEffects.None, 0);
+                    b.Draw(sprite.getTexture(), leaflet.position, sprite.getCurrentFrameRectangle(), leaflet.color, leaflet.visualAngle, origin, scale, SpriteEffects.None, 0);
                 }
             }
         }

@@ -130,7 +130,7 @@ namespace Fenestro {
                 track0Stream.Position = Math.Min(worldTrackPosition, track0Stream.Length - track0Stream.BlockAlign);
                 sampleByteCount = track0Stream.Read(sampleBuffer, 0, sampleBuffer.Length);
                 worldTrackPosition = (int) track0Stream.Position;
-                if (track0Stream.Position + count >= track0Stream.Length - 1) {
+                if (track0Stream.Position >= track0Stream.Length - 1) {
                     if (!loopMusic) {
                         worldTrack.Stop();
                     } else {
@@ -143,7 +143,7 @@ namespace Fenestro {
                 track1Stream.Position = Math.Min(worldTrackPosition, track1Stream.Length - track1Stream.BlockAlign);
                 sampleByteCount = track1Stream.Read(sampleBuffer, 0, sampleBuffer.Length);
                 worldTrackPosition = (int) track1Stream.Position;
-                if (track1Stream.Position + count >= track1Stream.Length - 1) {
+                if (track1Stream.Position >= track1Stream.Length - 1) {
                     if (!loopMusic) {
                         worldTrack.Stop();
                     } else {
@@ -377,7 +377,7 @@ namespace Fenestro {
 
         private static void readBufferMP3(String path, ref WaveStream aligned, ref int sampleRate, ref int channels) {
 
-            path = path.Replace("wav", "mp3");
+            path = Path.ChangeExtension(path, Path.GetExtension(path).Replace("wav", "mp3"));
 
             Mp3FileReader mp3 = new Mp3FileReader(path, format => new NLayerMp3.Mp3FrameDecompressor(format));
             WaveStream pcm = WaveFormatConversionStream.CreatePcmStream(mp3);

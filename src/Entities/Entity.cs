@@ -405,7 +405,7 @@ namespace Fenestro.Entities
             parameters.GenerateExecutable = false;
             parameters.GenerateInMemory = false;
             parameters.TreatWarningsAsErrors = false;
-            parameters.CompilerOptions = "/nowarn:1633";
+            parameters.CompilerOptions += " /nowarn:1633";
             
             String beginningDir = "using Fenestro.Scripting;\n"; 
             beginningDir += "using FarseerPhysics.Dynamics;\n"; 

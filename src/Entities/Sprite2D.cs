@@ -213,10 +213,9 @@ namespace Fenestro.Entities
 
         public void updateContent()
         {
-            FileStream fileStream = new FileStream(
-                LiveUpdater.getRootContentPath() + imagePath + ".png", FileMode.Open);
-            tex = Texture2D.FromStream(graphics, fileStream);
-            fileStream.Close();
+            using (FileStream fileStream = new FileStream(
+                LiveUpdater.getRootContentPath() + imagePath + ".png", FileMode.Open))
+                tex = Texture2D.FromStream(graphics, fileStream);
         }
 
         public string getPath()

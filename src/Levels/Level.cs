@@ -349,9 +349,8 @@ namespace Fenestro.Levels
         /// </summary>
         public static void serializeToXML(Level level, String filename){
             XmlSerializer serializer = new XmlSerializer(typeof(Level));
-            TextWriter textWriter = new StreamWriter(filename);
-            serializer.Serialize(textWriter, level);
-            textWriter.Close();
+            using (TextWriter textWriter = new StreamWriter(filename))
+                serializer.Serialize(textWriter, level);
         }
 
         /// <summary>
@@ -361,11 +360,12 @@ namespace Fenestro.Levels
         /// </summary>
         public static Level deserializeFromXML(String filename){
             XmlSerializer serializer = new XmlSerializer(typeof(Level));
-            TextReader textReader = new StreamReader(filename);
-            Level l = (Level) serializer.Deserialize(textReader);
-            l.filename = filename;
-            textReader.Close();
-            return l;
+            using (TextReader textReader = new StreamReader(filename))
+            {
+                Level l = (Level) serializer.Deserialize(textReader);
+                l.filename = filename;
+                return l;
+            }
         }
 
         /// <summary>
@@ -424,9 +424,8 @@ namespace Fenestro.Levels
         private static void deserializeGlobalsFromXML(String filename)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(List<Global>));
-            TextReader textReader = new StreamReader(filename);
-            globals = (List<Global>) serializer.Deserialize(textReader);
-            textReader.Close();
+            using (TextReader textReader = new StreamReader(filename))
+                globals = (List<Global>) serializer.Deserialize(textReader);
         }
 
         /// <summary>
@@ -437,9 +436,8 @@ namespace Fenestro.Levels
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(List<Global>));
-                TextWriter textWriter = new StreamWriter(filename);
-                serializer.Serialize(textWriter, globals);
-                textWriter.Close();
+                using (TextWriter textWriter = new StreamWriter(filename))
+                    serializer.Serialize(textWriter, globals);
             }
             catch(IOException){
                 //Already serializing at time of shutdown

@@ -207,7 +207,7 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
-    public class SpriteBatch
+    public class SpriteBatch : IDisposable
     {
         private readonly GraphicsDevice device;
         private Matrix transform;
@@ -243,6 +243,9 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public void End() { }
+
+        /// <summary>A batch holds nothing of its own to release.</summary>
+        public void Dispose() { }
 
         public void Draw(Texture2D texture, Vector2 position, Color color)
         {
