@@ -136,7 +136,7 @@ namespace Fenestra.Tests
             using (Engine game = Play.Level("level3.xml"))
             {
                 RenderTarget2D glow = Play.Field<RenderTarget2D>(Play.Field<BloomEffect>(game, "bloomEffect"), "renderTargetFinal");
-                var pixels = (System.Drawing.Bitmap)typeof(Texture2D).GetField("bitmap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(glow);
+                var pixels = Play.Field<System.Drawing.Bitmap>(glow, "bitmap");
                 // glow_0 (650, 520) is 500 px right of the camera's centre; the ground (noGlow) is not there.
                 Assert.NotEqual(0, pixels.GetPixel(640 + 500, 520).A);
                 Assert.Equal(0, pixels.GetPixel(640, 680).A);
