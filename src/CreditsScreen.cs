@@ -94,17 +94,17 @@ namespace Fenestro
 
             //Draw main credits items
             center = new Vector2(WorldControl.game.GAME_WIDTH / 2, 250 + 2*CREDITS_OFFSET);
-            int width = 0;
-            int height = 0;
+            int lineY = 0;
+            int lineCount = 0;
             Vector2 member_size = new Vector2();
             int x = 0;
             foreach (String name in creditsItems)
             {
                 member_size = menuFont.MeasureString(name);
                 x = (int)(member_size.X / 2);
-                b.DrawString(menuFont, name, new Vector2(center.X - x, center.Y + width), textColor * fadeAlpha);
-                width = width + TEXT_LINE_SPACING;
-                height++;
+                b.DrawString(menuFont, name, new Vector2(center.X - x, center.Y + lineY), textColor * fadeAlpha);
+                lineY = lineY + TEXT_LINE_SPACING;
+                lineCount++;
             }
             
 

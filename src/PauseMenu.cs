@@ -145,7 +145,7 @@ namespace Fenestro
             b.Draw(title.getTexture(), new Vector2(WorldControl.game.GAME_WIDTH / 2, 25), null, Color.White, 0, titleOrigin, 0.5f, SpriteEffects.None, 0);
 
             Vector2 pos = new Vector2(WorldControl.game.GAME_WIDTH / 2, 250);
-            int itemCount = 0;
+            int lineY = 0;
             int itemIterator = 0;
             foreach (string item in menuItems)
             {
@@ -153,11 +153,11 @@ namespace Fenestro
                 int centerOffset = (int)(size.X / 2);
 
                 // Shadow
-                b.DrawString(font, item, new Vector2(pos.X - centerOffset + 2, (pos.Y + 2) + itemCount), Color.Black * fadeAlpha);
+                b.DrawString(font, item, new Vector2(pos.X - centerOffset + 2, (pos.Y + 2) + lineY), Color.Black * fadeAlpha);
 
                 // Text
-                b.DrawString(font, item, new Vector2(pos.X - centerOffset, pos.Y + itemCount), (itemIterator == selectedMenuItem ? selectedColor : textColor) * fadeAlpha);
-                itemCount += TEXT_LINE_SPACING;
+                b.DrawString(font, item, new Vector2(pos.X - centerOffset, pos.Y + lineY), (itemIterator == selectedMenuItem ? selectedColor : textColor) * fadeAlpha);
+                lineY += TEXT_LINE_SPACING;
                 itemIterator++;
             }
 

@@ -171,11 +171,11 @@ namespace Fenestro
                 rightDoor = myDoor.pos.X + myDoor.width / 2;
             }
 
-            Vector2 pos1 = ConvertUnits.ToSimUnits(new Vector2(0f, sprite.height / 2f + 1)) + body.Position;
-            Vector2 bottomLeft = pos1 - ConvertUnits.ToSimUnits(new Vector2(sprite.width / 2f - 30, 0));
-            Vector2 bottomRight = pos1 + ConvertUnits.ToSimUnits(new Vector2(sprite.width / 2f - 30, 0));
+            Vector2 bottomCenter = ConvertUnits.ToSimUnits(new Vector2(0f, sprite.height / 2f + 1)) + body.Position;
+            Vector2 bottomLeft = bottomCenter - ConvertUnits.ToSimUnits(new Vector2(sprite.width / 2f - 30, 0));
+            Vector2 bottomRight = bottomCenter + ConvertUnits.ToSimUnits(new Vector2(sprite.width / 2f - 30, 0));
 
-            List<Fixture> f = world.TestPointAll(pos1);
+            List<Fixture> f = world.TestPointAll(bottomCenter);
             if (f.Count == 0)
                 f = world.TestPointAll(bottomLeft);
             if (f.Count == 0)

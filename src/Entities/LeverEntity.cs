@@ -90,13 +90,13 @@ namespace Fenestro.Entities
             GamePadState g = GamePad.GetState(PlayerIndex.One);
             float length = g.ThumbSticks.Left.Length();
 
-            bool kinectDoorUp = false;
+            bool thumbStickUp = false;
 
             if (length > .1f && angle > .25 * Math.PI && angle <= .75 * Math.PI)
-                kinectDoorUp = true;
+                thumbStickUp = true;
                 
 
-            if ((Keyboard.GetState().IsKeyDown(Player.KEY_UP) || GamePad.GetState(PlayerIndex.One).DPad.Up == ButtonState.Pressed || kinectDoorUp || Fenestra.KinectController.kinectUp))
+            if ((Keyboard.GetState().IsKeyDown(Player.KEY_UP) || GamePad.GetState(PlayerIndex.One).DPad.Up == ButtonState.Pressed || thumbStickUp || Fenestra.KinectController.kinectUp))
             {
                     if (Vector2.Distance(WorldControl.game.player.pos, pos) < ActionRadius)
                         trigger();

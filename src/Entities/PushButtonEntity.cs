@@ -99,7 +99,7 @@ namespace Fenestro.Entities
             buttonBody.SleepingAllowed = false;
             buttonBody.OnCollision += onCollideButton;
 
-            createdButtonJoint();
+            createButtonJoint();
         }
         public override void update(float dt)
         {
@@ -144,7 +144,7 @@ namespace Fenestro.Entities
             world.RemoveBody(buttonBody);
             createButtonBody();
             world.RemoveJoint(buttonJoint);
-            createdButtonJoint();
+            createButtonJoint();
         }
         public override void loadContent(ContentManager content, GraphicsDevice g)
         {
@@ -188,9 +188,9 @@ namespace Fenestro.Entities
             buttonUpperLimit = ConvertUnits.ToSimUnits((height - buttonBodyHeight) * 2.0f);
             buttonLowerLimit = ConvertUnits.ToSimUnits(buttonBodyHeight / 2);
             createButtonBody();
-            createdButtonJoint();
+            createButtonJoint();
         }
-        public void createdButtonJoint()
+        public void createButtonJoint()
         {
             // Derives the axis from the base's rotation, overwriting any value set on
             // buttonPrismaticAxis. Rotation 0 gives (0, 1), so the plunger slides along the base's
