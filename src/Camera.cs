@@ -88,16 +88,13 @@ namespace Fenestro {
                 previousFPress = false;
 
             if (freeMoveToggle) {
-                KeyboardState state_a = Keyboard.GetState();
                 // Free-look moves cameraFreelookSpeed pixels per update call, regardless of frame
                 // time.
-                if (state_a.IsKeyDown(Keys.A))
+                if (Keyboard.GetState().IsKeyDown(Keys.A))
                     pos -= new Vector2(cameraFreelookSpeed, 0f);
-                KeyboardState state_d = Keyboard.GetState();
-                if (state_d.IsKeyDown(Keys.D))
+                if (Keyboard.GetState().IsKeyDown(Keys.D))
                     pos += new Vector2(cameraFreelookSpeed, 0f);
-                KeyboardState state_w = Keyboard.GetState();
-                if (state_w.IsKeyDown(Keys.W))
+                if (Keyboard.GetState().IsKeyDown(Keys.W))
                     pos -= new Vector2(0f, cameraFreelookSpeed);
                 if (Keyboard.GetState().IsKeyDown(Keys.S))
                     pos += new Vector2(0f, cameraFreelookSpeed);

@@ -114,7 +114,7 @@ namespace Fenestro
                 float omegaLeaf = (float)rand.NextDouble() * LEAF_ROTATION_SPREAD - LEAF_ROTATION_SPREAD / 2f;
                 // x is uniform across the view width centred on the camera; y is one leaf size
                 // above the top edge, so a new leaf drifts in rather than appearing on screen.
-                Vector2 pos = new Vector2((float)WorldControl.game.camera.pos.X - screenWidth / 2 + (float)rand.NextDouble() * screenWidth, (float)WorldControl.game.camera.pos.Y - (float)WorldControl.game.GAME_HEIGHT  / 2f - LEAF_SIZE.X);
+                Vector2 pos = new Vector2(WorldControl.game.camera.pos.X - screenWidth / 2 + (float)rand.NextDouble() * screenWidth, WorldControl.game.camera.pos.Y - WorldControl.game.GAME_HEIGHT  / 2f - LEAF_SIZE.X);
                 // Uniform in [2.375, 2.625).
                 float speed = (LEAF_SPEED + (float)rand.NextDouble() * LEAF_SPEED_SPREAD - LEAF_SPEED_SPREAD / 2f);
                 leaflets.Add(new Leaflet(pos, speed, color, angle,omegaLeaf));
@@ -136,7 +136,7 @@ namespace Fenestro
                 leaf.visualAngle = (Math.Abs(MathHelper.WrapAngle(leaf.angle)) - (float)Math.PI / 2) * 0.5f;
 
                 // remove leaves that ran off the bottom of the screen
-                if (leaf.position.Y > screenHeight  / 2f + (float)WorldControl.game.camera.pos.Y + LEAF_SIZE.Y || leaf.position.Y < -100)
+                if (leaf.position.Y > screenHeight  / 2f + WorldControl.game.camera.pos.Y + LEAF_SIZE.Y || leaf.position.Y < -100)
                 {
                     removeList.Add(leaf);
                 }

@@ -59,8 +59,7 @@ namespace Fenestro
 
         public static String getRootContentPath()
         {
-            var PathToExe = Assembly.GetExecutingAssembly().Location;
-            var PathToContentFiles = PathToExe;
+            var PathToContentFiles = Assembly.GetExecutingAssembly().Location;
 
             // Moves up one directory per pass until the current path contains a Fenestro folder or
             // is the root.

@@ -246,7 +246,7 @@ namespace Fenestro
             }
             GamePadState gps = GamePad.GetState(PlayerIndex.One);
             GamePadThumbSticks gpts = gps.ThumbSticks;
-            double angle = Math.Atan2(gpts.Left.Y, GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.X);
+            double angle = Math.Atan2(gpts.Left.Y, gpts.Left.X);
             if (angle < 0)
             {
                 angle = angle + 2 * Math.PI;

@@ -173,8 +173,7 @@ namespace Fenestro.Entities
                 }
             }
 
-                object correctObject = Activator.CreateInstance(type, creationObjects); //Constructing our object
-                Entity casted = (Entity)correctObject;
+                Entity casted = (Entity)Activator.CreateInstance(type, creationObjects); //Constructing our object
                 casted.worldInstance = worldInstance;
                 casted.loadContent(WorldControl.game.Content, graphics);
                 casted.deserializedPos = pos; // This bridges the gap in deserialization

@@ -81,14 +81,13 @@ namespace Fenestro.Entities
 
             GamePadState gamePadState = GamePad.GetState(PlayerIndex.One);
             GamePadThumbSticks sticks = gamePadState.ThumbSticks;
-            double angle = Math.Atan2(sticks.Left.Y, GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.X);
+            double angle = Math.Atan2(sticks.Left.Y, sticks.Left.X);
             if (angle < 0)
             {
                 angle += 2 * Math.PI;
             }
 
-            GamePadState g = GamePad.GetState(PlayerIndex.One);
-            float length = g.ThumbSticks.Left.Length();
+            float length = sticks.Left.Length();
 
             bool thumbStickUp = false;
 

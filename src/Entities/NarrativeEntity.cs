@@ -178,8 +178,8 @@ namespace Fenestro.Entities
             // Putting the origin at the sprite centre makes pos the centre of the drawn sprite,
             // which matches the hit test. animScale stretches each frame to the entity's width and
             // height.
-            Vector2 spriteOffset = new Vector2((float)sprite.width / 2.0f, (float)sprite.height / 2.0f);
-            Vector2 animScale = new Vector2((float)width / (float)sprite.width, (float)height / (float)sprite.height);
+            Vector2 spriteOffset = new Vector2(sprite.width / 2.0f, sprite.height / 2.0f);
+            Vector2 animScale = new Vector2(width / sprite.width, height / sprite.height);
 
             b.Draw(sprite.getTexture(), pos, sprite.getCurrentFrameRectangle(), color, rotation + spriteRotation, spriteOffset,
                 animScale, spriteEffects, layerDepth);

@@ -195,7 +195,7 @@ namespace Fenestro.Entities
             // Derives the axis from the base's rotation, overwriting any value set on
             // buttonPrismaticAxis. Rotation 0 gives (0, 1), so the plunger slides along the base's
             // local vertical.
-            buttonPrismaticAxis = new Vector2((float)Math.Sin((float)body.Rotation), (float)Math.Cos((float)body.Rotation));
+            buttonPrismaticAxis = new Vector2((float)Math.Sin(body.Rotation), (float)Math.Cos(body.Rotation));
             // Zero anchors put the joint at both bodies' origins, so JointTranslation measures the
             // plunger's offset from the base centre along the axis.
             buttonJoint = new PrismaticJoint(buttonBody, body, Vector2.Zero, Vector2.Zero, buttonPrismaticAxis);

@@ -151,7 +151,7 @@ namespace Fenestro.Entities.Particle_System
                     // The decay is applied per update, not per unit of time: at rate 0.05, alpha
                     // is 255·0.95¹⁰ ≈ 152.7 after 10 updates and first drops to 0.1 or below after
                     // 153.
-                    p.alpha = (float) ((double) p.alpha * (1 - alphaDecayRate));
+                    p.alpha = p.alpha * (1 - alphaDecayRate);
                     p.rotation += p.rotationRate*dt;
                     //particles ded once ttl expires (or before it expires if higher alpha-rate), so set alive to false and make particle invisible.
                     if ((particleTime > 0 && p.ttl <= 0) || p.alpha <= 0.1)
