@@ -87,18 +87,7 @@ namespace Fenestro.Entities
             buttonUpperLimit = ConvertUnits.ToSimUnits((height - buttonBodyHeight) * 2.0f);
             buttonLowerLimit = ConvertUnits.ToSimUnits(buttonBodyHeight / 2);
 
-            // Starts the plunger one upper-limit length above the base centre in simulation units,
-            // because screen Y grows downward.
-            Vector2 buttonPosition = ConvertUnits.ToSimUnits(position) - new Vector2(0.0f, buttonUpperLimit);
-
-            buttonBody = BodyFactory.CreateRectangle(world, ConvertUnits.ToSimUnits(buttonBodyWidth),
-                    ConvertUnits.ToSimUnits(buttonBodyHeight), 1.0f, buttonPosition);
-            buttonBody.BodyType = BodyType.Dynamic;
-            buttonBody.UserData = this;
-            buttonBody.Rotation = body.Rotation;
-            buttonBody.SleepingAllowed = false;
-            buttonBody.OnCollision += onCollideButton;
-
+            createButtonBody();
             createButtonJoint();
         }
         public override void update(float dt)
@@ -211,6 +200,8 @@ namespace Fenestro.Entities
         }
         public void createButtonBody()
         {
+            // Starts the plunger one upper-limit length above the base centre in simulation units,
+            // because screen Y grows downward.
             Vector2 buttonPosition = ConvertUnits.ToSimUnits(pos) - new Vector2(0.0f, buttonUpperLimit);
             buttonBody = BodyFactory.CreateRectangle(world, ConvertUnits.ToSimUnits(buttonBodyWidth),
                     ConvertUnits.ToSimUnits(buttonBodyHeight), 1.0f, buttonPosition);
